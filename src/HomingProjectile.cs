@@ -179,8 +179,8 @@ namespace HomingRound
 
             // Inside the gun and just past it there is no target yet, so the round keeps the
             // straight line the weapon fired.
-            float distFromStart = (transform.position - m_startPos).sqrMagnitude;
-            if (distFromStart < HomingStartDistance * HomingStartDistance)
+            float distFromStartSqr = (transform.position - m_startPos).sqrMagnitude;
+            if (distFromStartSqr < HomingStartDistance * HomingStartDistance)
             {
                 MainThrust01 = 0f;
                 // Thrust01 keeps fading here, and ExhaustDirection keeps its last value.
