@@ -257,10 +257,9 @@ namespace HomingRound
 
             // How hard this frame's steering had to work, for the side thrusters: only the
             // direction actually turned counts, so a round already pointed at its target reads 0.
-            float thisTurnRad = Vector3.Angle(heading, newDirection) * Mathf.Deg2Rad;
-            if (thisTurnRad < 0.00001f)
+            float thisTurnDeg = Vector3.Angle(heading, newDirection);
+            if (thisTurnDeg * Mathf.Deg2Rad < 0.00001f)
                 return; // Nothing to do this frame: it is already on the mark.
-            float thisTurnDeg = thisTurnRad * Mathf.Rad2Deg;
             // Example: a 10 degree turn in one frame at 90 fps is 900 degrees per second, which is
             // 0.5 of the 1800 full rate.
             float turnRateDeg = thisTurnDeg / Mathf.Max(dt, 0.0001f);
