@@ -449,7 +449,7 @@ namespace HomingRound
             int generate = length + (sampleRate / 10);
             float[] raw = new float[generate];
 
-            float lp1 = 0f, lp2 = 0f, hp = 0f, prev = 0f;
+            float lp1 = 0f, lp2 = 0f, bodyLp2 = 0f, bodyLp1 = 0f;
             for (int i = 0; i < generate; i++)
             {
                 float noise = (float)(random.NextDouble() * 2.0 - 1.0);
@@ -461,9 +461,9 @@ namespace HomingRound
                 float dark = lp1 - lp2;
 
                 // A touch of low-frequency energy, so it is a rush and not just a hiss.
-                prev += (noise - prev) * 0.05f;
-                hp += (prev - hp) * 0.05f;
-                float body = hp * 9f;
+                bodyLp1 += (noise - bodyLp1) * 0.05f;
+                bodyLp2 += (bodyLp1 - bodyLp2) * 0.05f;
+                float body = bodyLp2 * 9f;
 
                 raw[i] = dark * 0.9f + body * 0.8f;
             }
